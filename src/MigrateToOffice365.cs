@@ -1,6 +1,5 @@
 using Aspose.Email.Storage.Pst;
 using BrightIdeasSoftware;
-using MarkupConverter;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Identity.Client;
 using System;

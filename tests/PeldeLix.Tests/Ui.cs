@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PeldeLix.Tests
+{
+    // Opens the window as the program does, on folders made for the test, and drives it.
+    static class Ui
+    {
+        public static string NewFolder(string name)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "peldelix-" + Guid.NewGuid().ToString("N"), name);
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        public static void WriteMessages(string folder, int count)
+        {
+            Directory.CreateDirectory(folder);
+            for (int i = 1; i <= count; i++)
+            {
+                File.WriteAllText(Path.Combine(folder, $"m{i}.eml"),
+                    $"From: a@example.com\r\nTo: b@example.com\r\nSubject: Message {i}\r\nDate: Mon, 1 Jun 2026 10:00:00 +0000\r\n\r\nBody {i}\r\n");
+            }
+        }
+
+        public static MigrateToOffice365 Open(params string[] folders)
+        {
+            MigrateToOffice365 window = Program.CreateWindow(folders);
+            window.Show();
+            Application.DoEvents();
+            return window;
+        }
+
+        public static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        public static void PumpUntil(Func<bool> done, int seconds = 60)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(done(), "timed out");
+        }
+    }
+}
