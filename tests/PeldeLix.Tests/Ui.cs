@@ -1,8 +1,11 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Exchange.WebServices.Data;
+using vsoftware_comman_api;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -35,6 +38,17 @@ namespace PeldeLix.Tests
             window.Show();
             Application.DoEvents();
             return window;
+        }
+
+        // Signs in before the window opens: under Mono the device code message box disables
+        // the windows already open until it is answered.
+        public static AccessParameters SignIn()
+        {
+            var access = new AccessParameters();
+            access.enterprise_client_id = ConfigurationManager.AppSettings["ClientId"];
+            access.exservices = new ExchangeService();
+            access.exservices.Credentials = new OAuthCredentials(access.RefreshAccessToken(null, access).Result.AccessToken);
+            return access;
         }
 
         public static T Find<T>(Form form, string name) where T : Control
