@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using BrightIdeasSoftware;
+using Microsoft.Exchange.WebServices.Data;
+using vsoftware_comman_api;
+using Xunit;
+
+namespace PeldeLix.Tests
+{
+    public class ImportTests
+    {
+        static string NewMailboxRoot()
+        {
+            string root = Ui.NewFolder("mailboxes");
+            Environment.SetEnvironmentVariable("EWS_MAILBOX_ROOT", root);
+            return root;
+        }
+
+        [Fact]
+        public void ImportNowUploadsEachFolderIntoTheMappedMailboxThirtyAFolderInDemo()
+        {
+            string mailboxes = NewMailboxRoot();
+            string source = Ui.NewFolder("alice");
+            Ui.WriteMessages(source, 31);
+            Ui.WriteMessages(Path.Combine(source, "Projects"), 2);
+            MigrateToOffice365 window = Ui.Open(source);
+            Button import = Ui.Find<Button>(window, "buttonMigration");
+
+            import.PerformClick();
+            Ui.PumpUntil(() => import.Text == "Completed");
+
+            string mailbox = Path.Combine(mailboxes, "alice@contoso.com");
+            Assert.Equal(30, Directory.GetFiles(Path.Combine(mailbox, "alice"), "*.eml").Length);
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(mailbox, "Projects"), "*.eml").Length);
+            Assert.Equal("Completed", window.sourceFileListData[0].Status);
+            ListViewItem[] log = Ui.Find<ObjectListView>(window, "fastObjectListView1").Items.Cast<ListViewItem>().ToArray();
+            Assert.Equal(new[] { "31", "30" }, new[] { log[0].SubItems[1].Text, log[0].SubItems[2].Text });
+            Assert.Equal(new[] { "2", "2" }, new[] { log[1].SubItems[1].Text, log[1].SubItems[2].Text });
+            window.Close();
+        }
+
+        [Fact]
+        public void CancelStopsTheImportAndTheRowReadsCancel()
+        {
+            string mailboxes = NewMailboxRoot();
+            string source = Ui.NewFolder("alice");
+            Ui.WriteMessages(source, 20);
+            AccessParameters access = Ui.SignIn();
+            MigrateToOffice365 window = Ui.Open(source, Ui.NewFolder("bob"));
+            window._access_paramiter = access;
+            Button import = Ui.Find<Button>(window, "buttonMigration");
+            Button cancel = Ui.Find<Button>(window, "buttonCancel");
+
+            // The import runs between the window's own updates: cancel at its first status line.
+            Ui.Find<Label>(window, "toolStripStatusL1").TextChanged += (_, __) => cancel.PerformClick();
+            import.PerformClick();
+            Ui.PumpUntil(() => import.Text == "Completed");
+
+            Assert.Equal("Cancel", window.sourceFileListData[0].Status);
+            Assert.Equal("Cancel", window.sourceFileListData[1].Status);
+            Assert.Equal("Exit", cancel.Text);
+            Assert.False(Directory.Exists(Path.Combine(mailboxes, "alice@contoso.com", "alice"))
+                && Directory.GetFiles(Path.Combine(mailboxes, "alice@contoso.com", "alice")).Length == 20);
+            window.Close();
+        }
+
+        [Fact]
+        public void TheSameFolderPathIsFoundAgainNotMadeTwice()
+        {
+            string mailboxes = NewMailboxRoot();
+            var service = new ExchangeService();
+            service.Credentials = new OAuthCredentials("token");
+            var lib = new O365_Lib(service, new AccessParameters(), "carol@contoso.com");
+
+            Folder made = lib.InitFolderPathID(@"\Archive\2026", "");
+            Folder found = lib.InitFolderPathID("Archive/2026/", "");
+
+            Assert.Equal("2026", made.DisplayName);
+            Assert.Equal(made.Id.UniqueId, found.Id.UniqueId);
+            Assert.Single(Directory.GetDirectories(Path.Combine(mailboxes, "carol@contoso.com")));
+        }
+
+        [Fact]
+        public void FailuresAnswerErrorOrNoFolder()
+        {
+            NewMailboxRoot();
+            var service = new ExchangeService();
+            service.Credentials = new OAuthCredentials("token");
+            var lib = new O365_Lib(service, new AccessParameters(), "carol@contoso.com");
+            Folder inbox = lib.InitFolderPathID("Inbox", "");
+
+            Assert.StartsWith("Error -- ", lib.ImportMailItems(inbox.Id, "/no/such/file.eml", DateTime.Now));
+
+            service.Credentials = new OAuthCredentials("");
+            Assert.Null(lib.InitFolderPathID("Inbox", ""));
+        }
+    }
+}
