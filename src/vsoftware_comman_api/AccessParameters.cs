@@ -3,7 +3,6 @@ using Microsoft.Identity.Client;
 using System;
 using System.Configuration;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -40,13 +39,22 @@ namespace vsoftware_comman_api
             return publicClientApplication;
         }
 
-        // Signs in with the device code flow; the code is shown without holding up MSAL's polling.
+        // Signs in with the device code flow. The code is shown by the open window's own thread
+        // (a second UI thread can deadlock Mono's X11 driver) without holding up MSAL's polling.
         public async Task<AuthenticationResult> GetAccessToken(AccessParameters access_paramiter)
         {
             AuthenticationResult result = await access_paramiter.ClientApplication()
                 .AcquireTokenWithDeviceCode(Scopes, deviceCode =>
                 {
-                    new Thread(() => MessageBox.Show(deviceCode.Message, "Sign in to Office 365")) { IsBackground = true }.Start();
+                    Form window = Application.OpenForms.Cast<Form>().FirstOrDefault();
+                    if (window != null)
+                    {
+                        window.BeginInvoke(new MethodInvoker(() => MessageBox.Show(window, deviceCode.Message, "Sign in to Office 365")));
+                    }
+                    else
+                    {
+                        Console.WriteLine(deviceCode.Message);
+                    }
                     return Task.CompletedTask;
                 })
                 .ExecuteAsync().ConfigureAwait(false);

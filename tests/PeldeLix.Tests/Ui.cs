@@ -35,13 +35,23 @@ namespace PeldeLix.Tests
         public static MigrateToOffice365 Open(params string[] folders)
         {
             MigrateToOffice365 window = Program.CreateWindow(folders);
+            // Answers the device code message box, as the user does, when the window signs in.
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (_, __) =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Sign in to Office 365").ToList())
+                {
+                    box.Close();
+                }
+            };
+            timer.Start();
+            window.FormClosed += (_, __) => timer.Dispose();
             window.Show();
             Application.DoEvents();
             return window;
         }
 
-        // Signs in before the window opens: under Mono the device code message box disables
-        // the windows already open until it is answered.
+        // Signs in before the window opens, so that no device code message box disables it.
         public static AccessParameters SignIn()
         {
             var access = new AccessParameters();
