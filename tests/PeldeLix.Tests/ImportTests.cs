@@ -61,13 +61,13 @@ namespace PeldeLix.Tests
             Assert.Equal("Cancel", window.sourceFileListData[0].Status);
             Assert.Equal("Cancel", window.sourceFileListData[1].Status);
             Assert.Equal("Exit", cancel.Text);
-            Assert.False(Directory.Exists(Path.Combine(mailboxes, "alice@contoso.com", "alice"))
-                && Directory.GetFiles(Path.Combine(mailboxes, "alice@contoso.com", "alice")).Length == 20);
+            string uploaded = Path.Combine(mailboxes, "alice@contoso.com", "alice");
+            Assert.True(!Directory.Exists(uploaded) || Directory.GetFiles(uploaded).Length < 20);
             window.Close();
         }
 
         [Fact]
-        public void TheSameFolderPathIsFoundAgainNotMadeTwice()
+        public void TheSameFolderPathIsFoundAgainNotMadeTwiceAndNoneWithoutAToken()
         {
             string mailboxes = NewMailboxRoot();
             var service = new ExchangeService();
@@ -80,21 +80,29 @@ namespace PeldeLix.Tests
             Assert.Equal("2026", made.DisplayName);
             Assert.Equal(made.Id.UniqueId, found.Id.UniqueId);
             Assert.Single(Directory.GetDirectories(Path.Combine(mailboxes, "carol@contoso.com")));
+
+            service.Credentials = new OAuthCredentials("");
+            Assert.Null(lib.InitFolderPathID("Archive", ""));
         }
 
         [Fact]
-        public void FailuresAnswerErrorOrNoFolder()
+        public void ImportMailItemsSavesTheMessageAtItsDateOrAnswersError()
         {
             NewMailboxRoot();
             var service = new ExchangeService();
             service.Credentials = new OAuthCredentials("token");
             var lib = new O365_Lib(service, new AccessParameters(), "carol@contoso.com");
             Folder inbox = lib.InitFolderPathID("Inbox", "");
+            string source = Ui.NewFolder("source");
+            Ui.WriteMessages(source, 1);
+            var date = new DateTime(2026, 6, 1, 10, 0, 0);
 
-            Assert.StartsWith("Error -- ", lib.ImportMailItems(inbox.Id, "/no/such/file.eml", DateTime.Now));
+            Assert.Contains("Success", lib.ImportMailItems(inbox.Id, Path.Combine(source, "m1.eml"), date));
+            string saved = Directory.GetFiles(inbox.Id.UniqueId).Single();
+            Assert.Equal(File.ReadAllText(Path.Combine(source, "m1.eml")), File.ReadAllText(saved));
+            Assert.Equal(date, File.GetLastWriteTime(saved));
 
-            service.Credentials = new OAuthCredentials("");
-            Assert.Null(lib.InitFolderPathID("Inbox", ""));
+            Assert.StartsWith("Error -- ", lib.ImportMailItems(inbox.Id, "/no/such/file.eml", date));
         }
     }
 }
