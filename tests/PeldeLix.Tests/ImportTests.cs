@@ -18,6 +18,13 @@ namespace PeldeLix.Tests
             return root;
         }
 
+        static O365_Lib CarolsMailbox()
+        {
+            var service = new ExchangeService();
+            service.Credentials = new OAuthCredentials("token");
+            return new O365_Lib(service, new AccessParameters(), "carol@contoso.com");
+        }
+
         [Fact]
         public void ImportNowUploadsEachFolderIntoTheMappedMailboxThirtyAFolderInDemo()
         {
@@ -70,9 +77,7 @@ namespace PeldeLix.Tests
         public void TheSameFolderPathIsFoundAgainNotMadeTwiceAndNoneWithoutAToken()
         {
             string mailboxes = NewMailboxRoot();
-            var service = new ExchangeService();
-            service.Credentials = new OAuthCredentials("token");
-            var lib = new O365_Lib(service, new AccessParameters(), "carol@contoso.com");
+            O365_Lib lib = CarolsMailbox();
 
             Folder made = lib.InitFolderPathID(@"\Archive\2026", "");
             Folder found = lib.InitFolderPathID("Archive/2026/", "");
@@ -81,7 +86,7 @@ namespace PeldeLix.Tests
             Assert.Equal(made.Id.UniqueId, found.Id.UniqueId);
             Assert.Single(Directory.GetDirectories(Path.Combine(mailboxes, "carol@contoso.com")));
 
-            service.Credentials = new OAuthCredentials("");
+            lib.exservices.Credentials = new OAuthCredentials("");
             Assert.Null(lib.InitFolderPathID("Archive", ""));
         }
 
@@ -89,9 +94,7 @@ namespace PeldeLix.Tests
         public void ImportMailItemsSavesTheMessageAtItsDateOrAnswersError()
         {
             NewMailboxRoot();
-            var service = new ExchangeService();
-            service.Credentials = new OAuthCredentials("token");
-            var lib = new O365_Lib(service, new AccessParameters(), "carol@contoso.com");
+            O365_Lib lib = CarolsMailbox();
             Folder inbox = lib.InitFolderPathID("Inbox", "");
             string source = Ui.NewFolder("source");
             Ui.WriteMessages(source, 1);
