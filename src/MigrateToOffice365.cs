@@ -267,6 +267,7 @@ namespace PeldeLix
                     {
                         MessageBox.Show(ex.Message);
                     }
+                    ews_refresh = false;
 
                     #region // Refresh token and set new period 
                     if (_access_paramiter.exservices != null)
@@ -959,7 +960,7 @@ namespace PeldeLix
                                                     }
                                                     catch
                                                     {
-
+                                                        sofList.Status = "Error";
                                                     }
 
                                                     #endregion
@@ -983,7 +984,7 @@ namespace PeldeLix
                                 {
                                     sofList.Status = "Cancel";
                                 }
-                                else
+                                else if (sofList.Status != "Error")
                                 {
                                     sofList.Status = "Completed";
                                 }
@@ -997,7 +998,7 @@ namespace PeldeLix
                             {
                                 sofList.Status = "Cancel";
                             }
-                            else
+                            else if (sofList.Status != "Error")
                             {
                                 sofList.Status = "Completed";
                             }

@@ -64,5 +64,22 @@ namespace PeldeLix.Tests
             Assert.True(access.session_expire_time > DateTimeOffset.Now.AddMinutes(50));
             window.Close();
         }
+
+        [Fact]
+        public void AFailedSignInEndsTheImportAndTheRowReadsError()
+        {
+            Environment.SetEnvironmentVariable("EWS_MAILBOX_ROOT", Ui.NewFolder("mailboxes"));
+            string source = Ui.NewFolder("alice");
+            Ui.WriteMessages(source, 1);
+            MigrateToOffice365 window = Ui.Open(source);
+            window._access_paramiter = NewAccess("");
+
+            Button import = Ui.Find<Button>(window, "buttonMigration");
+            import.PerformClick();
+            Ui.PumpUntil(() => import.Text == "Completed");
+
+            Assert.Equal("Error", window.sourceFileListData[0].Status);
+            window.Close();
+        }
     }
 }

@@ -35,13 +35,13 @@ namespace PeldeLix.Tests
         public static MigrateToOffice365 Open(params string[] folders)
         {
             MigrateToOffice365 window = Program.CreateWindow(folders);
-            // Answers the device code message box, as the user does, when the window signs in.
+            // Answers the device code message box and an error box, as the user does, on their threads.
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (_, __) =>
             {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Sign in to Office 365").ToList())
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Sign in to Office 365" || f.Text == "Error").ToList())
                 {
-                    box.Close();
+                    box.BeginInvoke(new MethodInvoker(box.Close));
                 }
             };
             timer.Start();
