@@ -937,7 +937,10 @@ namespace PeldeLix
 
                                                                         if (message_loaded)
                                                                         {
-                                                                            tempLog.saved_message_count = index;
+                                                                            if (message_body.ToLower().Contains("success"))
+                                                                            {
+                                                                                tempLog.saved_message_count += 1;
+                                                                            }
 
                                                                             if (mapiMessage.Subject != null)
                                                                             {

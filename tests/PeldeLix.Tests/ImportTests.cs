@@ -74,6 +74,32 @@ namespace PeldeLix.Tests
         }
 
         [Fact]
+        public void MessagesTheServiceRefusesAreNotCountedAsSaved()
+        {
+            string mailboxes = NewMailboxRoot();
+            string source = Ui.NewFolder("alice");
+            Ui.WriteMessages(source, 3);
+            AccessParameters access = Ui.SignIn();
+            MigrateToOffice365 window = Ui.Open(source);
+            window._access_paramiter = access;
+            Button import = Ui.Find<Button>(window, "buttonMigration");
+
+            // After the first message the service refuses the token, as when it is revoked.
+            Label status = Ui.Find<Label>(window, "toolStripStatusL1");
+            status.TextChanged += (_, __) =>
+            {
+                if (status.Text.Contains("Saving Message")) access.exservices.Credentials = new OAuthCredentials("");
+            };
+            import.PerformClick();
+            Ui.PumpUntil(() => import.Text == "Completed");
+
+            Assert.Single(Directory.GetFiles(Path.Combine(mailboxes, "alice@contoso.com", "alice")));
+            ListViewItem row = Ui.Find<ObjectListView>(window, "fastObjectListView1").Items[0];
+            Assert.Equal(new[] { "3", "1" }, new[] { row.SubItems[1].Text, row.SubItems[2].Text });
+            window.Close();
+        }
+
+        [Fact]
         public void TheSameFolderPathIsFoundAgainNotMadeTwiceAndNoneWithoutAToken()
         {
             string mailboxes = NewMailboxRoot();
