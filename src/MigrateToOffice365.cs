@@ -150,19 +150,43 @@ namespace PeldeLix
                                 }
                                 catch (MsalException ex)
                                 {
-                                    labelTokan.Text = "Error acquiring access token: " + ex.Message;
+                                    if (labelTokan.InvokeRequired) {
+                                        labelTokan.Invoke(new MethodInvoker(delegate
+                                        {
+                                            labelTokan.Text = "Error acquiring access token: " + ex.Message;
+                                        }));
+                                    }
+                                    else {
+                                        labelTokan.Text = "Error acquiring access token: " + ex.Message;
+                                    }
                                 }
                             }
                             catch (Exception ex)
                             {
-                                labelTokan.Text = ex.Message;
+                                if (labelTokan.InvokeRequired) {
+                                    labelTokan.Invoke(new MethodInvoker(delegate
+                                    {
+                                        labelTokan.Text = ex.Message;
+                                    }));
+                                }
+                                else {
+                                    labelTokan.Text = ex.Message;
+                                }
                             }
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    labelTokan.Text = ex.Message;
+                    if (labelTokan.InvokeRequired) {
+                        labelTokan.Invoke(new MethodInvoker(delegate
+                        {
+                            labelTokan.Text = ex.Message;
+                        }));
+                    }
+                    else {
+                        labelTokan.Text = ex.Message;
+                    }
                 }
             }
             else
