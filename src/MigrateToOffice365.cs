@@ -412,27 +412,27 @@ namespace PeldeLix
                             source_item.Status = "Pending";
 
                             bool data_update = false;
-                            string source_item_01 = source_item.FileName;
-                            string[] source_item_02 = source_item_01.Split('@');
+                            string source_name = source_item.FileName;
+                            string[] source_name_parts = source_name.Split('@');
 
-                            if (source_item_02.Count() > 1)
+                            if (source_name_parts.Count() > 1)
                             {
-                                source_item_01 = source_item_02[0];
+                                source_name = source_name_parts[0];
                             }
 
                             foreach (var value in MailBoxList)
                             {
                                 try
                                 {
-                                    string value_01 = "";
-                                    string[] value_02 = value.Split('@');
+                                    string mailbox_name = "";
+                                    string[] mailbox_name_parts = value.Split('@');
 
-                                    if (value_02.Count() > 1)
+                                    if (mailbox_name_parts.Count() > 1)
                                     {
-                                        value_01 = value_02[0];
+                                        mailbox_name = mailbox_name_parts[0];
                                     }
 
-                                    if (source_item_01.ToLower() == value_01.ToLower())
+                                    if (source_name.ToLower() == mailbox_name.ToLower())
                                     {
 
                                         data_update = true;
