@@ -850,7 +850,7 @@ namespace PeldeLix
 
                                                             #region // find location of folder : create folder
 
-                                                            int jk = 0;
+                                                            int folder_attempts = 0;
 
                                                             while (true)
                                                             {
@@ -860,13 +860,13 @@ namespace PeldeLix
                                                                 }
 
 
-                                                                if (o365_Lib.EWS_CurrentFolder != null || jk >= 5)
+                                                                if (o365_Lib.EWS_CurrentFolder != null || folder_attempts >= 5)
                                                                 {
                                                                     break;
                                                                 }
                                                                 else
                                                                 {
-                                                                    jk += 1;
+                                                                    folder_attempts += 1;
                                                                     exservices.Timeout = 800000;
 
                                                                    ReportingMessage("Please wait - Creating Folders", 0, null);
@@ -897,7 +897,7 @@ namespace PeldeLix
                                                                         bool message_loaded = false;
                                                                         Aspose.Email.Mapi.MapiMessage mapiMessage = null;
 
-                                                                        int count_10 = 0;
+                                                                        int upload_attempts = 0;
                                                                         while (true)
                                                                         {
                                                                             message_loaded = false;
@@ -921,10 +921,10 @@ namespace PeldeLix
                                                                                         {
                                                                                             if (message_body.ToLower().Contains("error") && message_body.ToLower().Contains("the server cannot service this request right now"))
                                                                                             {
-                                                                                                count_10++;
-                                                                                                string trace_01 = "Please wait - uploading again - Attept - " + count_10.ToString() + Environment.NewLine;
-                                                                                                trace_01 += message_body.Replace("--", Environment.NewLine);
-                                                                                                ReportingMessage(trace_01, index, null);
+                                                                                                upload_attempts++;
+                                                                                                string retry_trace = "Please wait - uploading again - Attept - " + upload_attempts.ToString() + Environment.NewLine;
+                                                                                                retry_trace += message_body.Replace("--", Environment.NewLine);
+                                                                                                ReportingMessage(retry_trace, index, null);
                                                                                                 System.Threading.Thread.Sleep(10000);
                                                                                                 continue;
                                                                                             }
