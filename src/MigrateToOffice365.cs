@@ -87,7 +87,6 @@ namespace PeldeLix
             {
                 try
                 {
-                    var test = _access_paramiter.session_expire_time;
                     TokanStatus= _access_paramiter.currentmailbox+" Tokan Expire Time : "+_access_paramiter.session_expire_time.LocalDateTime.ToString();
                     time_interval = _access_paramiter.session_expire_time.LocalDateTime.Subtract(currentTime).TotalMinutes;
                     TokanStatus = TokanStatus + " (Minute :" + time_interval.ToString() + ")";
@@ -264,8 +263,6 @@ namespace PeldeLix
                                 _access_paramiter.exservices.Credentials = new OAuthCredentials(authResult.AccessToken);
                                 _access_paramiter.exservices.HttpHeaders.Add("X-AnchorMailbox", authResult.Account.Username);
 
-                                var mailbox_01 = new Mailbox(authResult.Account.Username);
-
                                 try
                                 {
 
@@ -313,7 +310,6 @@ namespace PeldeLix
 
                 try
                 {
-                    var test = _access_paramiter.session_expire_time;
                     TokanStatus = _access_paramiter.currentmailbox + " Tokan Expire Time : " + _access_paramiter.session_expire_time.LocalDateTime.ToString();
                     time_interval = _access_paramiter.session_expire_time.LocalDateTime.Subtract(currentTime).TotalMinutes;
                     TokanStatus = TokanStatus + " (Minute :" + time_interval.ToString() + ")";
@@ -468,19 +464,19 @@ namespace PeldeLix
 
 
 
-            foreach (var item in treeView.Nodes)
+            foreach (System.Windows.Forms.TreeNode item in treeView.Nodes)
             {
-                ListTreeNode.Add((System.Windows.Forms.TreeNode)item);
-                BuildTreeNodeList(ListTreeNode, (System.Windows.Forms.TreeNode)item);
+                ListTreeNode.Add(item);
+                BuildTreeNodeList(ListTreeNode, item);
             }
 
         }
         public void BuildTreeNodeList(List<System.Windows.Forms.TreeNode> Nodes, System.Windows.Forms.TreeNode Node)
         {
-            foreach (var item in Node.Nodes)
+            foreach (System.Windows.Forms.TreeNode item in Node.Nodes)
             {
-                Nodes.Add((System.Windows.Forms.TreeNode)item);
-                BuildTreeNodeList(Nodes, (System.Windows.Forms.TreeNode)item);
+                Nodes.Add(item);
+                BuildTreeNodeList(Nodes, item);
             }
         }
 
@@ -541,8 +537,8 @@ namespace PeldeLix
 
                 if(objectListView1.SelectedItem != null)
                 {
-                    string filepath = objectListView1.SelectedItem.Text.ToString();
-                    string mailboxname = objectListView1.SelectedItem.SubItems[1].Text.ToString();
+                    string filepath = objectListView1.SelectedItem.Text;
+                    string mailboxname = objectListView1.SelectedItem.SubItems[1].Text;
 
                     if(filepath != "" && MailBoxList.Count > 0 && szFrmMapping == null)
                     {
@@ -878,11 +874,9 @@ namespace PeldeLix
 
                                                             #region // reporting message uploading
                                                             int index = 0;
-                                                            int index_01 = 0;
                                                             foreach (var file in filelist)
                                                             {
                                                                 index += 1;
-                                                                index_01 += 1;
 
                                                                 if ((SoftwareAs == "Demo" && index > 30) || cancel_process)
                                                                 {
@@ -914,7 +908,7 @@ namespace PeldeLix
 
                                                                                         if (exservices != null && o365_Lib.EWS_CurrentFolder != null)
                                                                                         {
-                                                                                            message_body = o365_Lib.ImportMailItems(o365_Lib.EWS_CurrentFolder.Id, file, ((DateTime)mail.Date));
+                                                                                            message_body = o365_Lib.ImportMailItems(o365_Lib.EWS_CurrentFolder.Id, file, mail.Date);
                                                                                         }
 
                                                                                         try
@@ -968,7 +962,7 @@ namespace PeldeLix
 
                                                                             if (mapiMessage.Subject != null)
                                                                             {
-                                                                                string trace = message_body+" -- Saving Message " + index.ToString() + "/" + counter.ToString() + ": ( " + mapiMessage.Subject.ToString() + " )";
+                                                                                string trace = message_body+" -- Saving Message " + index.ToString() + "/" + counter.ToString() + ": ( " + mapiMessage.Subject + " )";
                                                                                 ReportingMessage(trace, index, tempLog);
                                                                             }
                                                                         }
